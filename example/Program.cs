@@ -15,6 +15,7 @@ class Program
 
         IShellIconOverlayHandler handler = new FilrConflictOverlayExt();
         IntPtr iconFile = Marshal.AllocHGlobal(520); // MAX_PATH UTF-16 characters
+        Marshal.WriteInt16(iconFile, 0);
         int iconIndex, priority;
         uint flags;
         handler.GetOverlayInfo(iconFile, 260, out iconIndex, out flags);

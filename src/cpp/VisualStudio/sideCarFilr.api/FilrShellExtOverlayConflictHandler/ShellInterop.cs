@@ -14,7 +14,6 @@ namespace ShellExtension
         [PreserveSig] int GetPriority(out int priority);
     }
 
-    //imports from shell32.dll
     public static class ShellInterop
     {
         [DllImport("shell32.dll")]
