@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Linq;
 using System.Text;
 using System.IO;
 using Microsoft.Win32;
@@ -26,7 +25,7 @@ namespace ShellExtension
             try
             {
                 //get the mergedview folder path of the current user
-                string mergedViewPath = FilrAPILib.FilrAPI.GetCurrentUserMergedViewPath();
+                string mergedViewPath = FilrAPI.GetCurrentUserMergedViewPath();
                 if (!string.IsNullOrEmpty(mergedViewPath))
                 {
                     mergedViewPath += "\\";
@@ -50,7 +49,7 @@ namespace ShellExtension
                     }
                     else
                     {
-                        path = new System.IO.FileInfo(path).FullName;
+                        path = new FileInfo(path).FullName;
                     }
                     longPath = null;
                 }
@@ -72,7 +71,7 @@ namespace ShellExtension
                 //convert the mergedview path to the backendpath or Sync folder path
                 //the dll needs long path, if it contains "~" it will be converted to it
                 // the function will  return end backend path
-                if (!FilrAPILib.FilrAPI.ConvertMergedViewPathtoBackendPath(path, out sourceDir) && string.IsNullOrEmpty(sourceDir))
+                if (!FilrAPI.ConvertMergedViewPathtoBackendPath(path, out sourceDir) && string.IsNullOrEmpty(sourceDir))
                 {
                     //if conversion fails without a backend path, return non-applicable status
                     return result;
