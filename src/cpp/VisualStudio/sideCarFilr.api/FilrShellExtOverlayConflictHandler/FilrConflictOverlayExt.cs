@@ -51,7 +51,6 @@ namespace ShellExtension
                     {
                         path = new FileInfo(path).FullName;
                     }
-                    longPath = null;
                 }
 
                 //add the "\\?\" to be compatible with Shell code
@@ -110,8 +109,7 @@ namespace ShellExtension
 
         public int GetOverlayInfo(IntPtr iconFileBuffer, int iconFileBufferSize, out int iconIndex, out uint flags)
         {
-            string shellIconPath = "";
-            shellIconPath = FilrAPI.GetFilrProductInstallPath();
+            string shellIconPath = FilrAPI.GetFilrProductInstallPath();
 
             string fileName = Path.Combine(shellIconPath, FilrStrings.ConflictIconString);
 
